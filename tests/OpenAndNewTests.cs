@@ -45,7 +45,7 @@ namespace SReader.Tests
         }
 
         [Fact]
-        public void A_bad_line_gives_the_HEX_file_error_with_its_number()
+        public async Task A_bad_line_gives_the_HEX_file_error_with_its_number()
         {
             string[] lines = Hex.DataRecords(0, Hex.Image(0x40, 0, 0)).ToArray();
             lines[2] = lines[2].Substring(0, lines[2].Length - 2) + ((lines[2].EndsWith("00")) ? "01" : "00");
@@ -54,7 +54,7 @@ namespace SReader.Tests
             {
                 Task open = Task.Run(() => window.Open(Hex.Write(lines)));
                 Assert.Equal("HEX file error in Line 3 : Image CRC Error", Window.CloseMessage("Error"));
-                open.Wait();
+                await open;
             }
         }
     }

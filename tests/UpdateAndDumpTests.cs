@@ -105,14 +105,14 @@ namespace SReader.Tests
         }
 
         [Fact]
-        public void Update_refuses_without_a_file_and_with_an_image_for_another_bootloader()
+        public async Task Update_refuses_without_a_file_and_with_an_image_for_another_bootloader()
         {
             using (Reader reader = new Reader("S2"))
             using (Window window = new Window())
             {
                 Task click = Task.Run(() => window.Click("buttonUpdate"));
                 Assert.Equal("No file to update", Window.CloseMessage("Error"));
-                click.Wait();
+                await click;
 
                 window.Open(Hex.Write(0x8000, Hex.Image(0x400, 0, 0)));
                 window.Click("buttonUpdate");
