@@ -524,6 +524,17 @@ namespace SReader.Tools
                 }
             }
 
+            // The image and reader versions must match; this also catches a reader that never
+            // answered, which stays at P0 unless the image is P0.
+            if (m_imageBootloaderVersion != m_readerBootloaderVersion)
+            {
+                retStatus = false;
+                this.Invoke(new System.Windows.Forms.MethodInvoker(delegate()
+                {
+                    MessageBox.Show("Image is not matched with reader bootloader", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }));
+            }
+
             // erase valid key
             if (retStatus)
             {
@@ -534,17 +545,6 @@ namespace SReader.Tools
             if (retStatus && m_readerBootloaderVersion == BOOTLOADER_VER_S4)
             {
                 retStatus = portReconnect();
-            }
-
-            // The image and reader versions must match; this also catches a reader that never
-            // answered, which stays at P0 unless the image is P0.
-            if (m_imageBootloaderVersion != m_readerBootloaderVersion)
-            {
-                retStatus = false;
-                this.Invoke(new System.Windows.Forms.MethodInvoker(delegate()
-                {
-                    MessageBox.Show("Image is not matched with reader bootloader", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-                }));
             }
 
             // These checks only warn; retStatus is not changed, so the update still goes ahead.
@@ -913,11 +913,11 @@ namespace SReader.Tools
             return true;
         }
 
-        void processImageFile()
+        bool processImageFile()
         {
             // The image is filled with 0xFF first so unwritten gaps read as erased flash.
             for (int i = 0; i < m_imageData.Length; i++) m_imageData[i] = 0xFF;
-            parseHexFile(textBoxFilename.Text);
+            bool parsed = parseHexFile(textBoxFilename.Text);
 
             // image information update
             if ((m_imageAddressMin & 0x0F) != 0
@@ -942,6 +942,7 @@ namespace SReader.Tools
 
             UpdateDisplayCode();
             getImageBootloaderVersion();
+            return parsed;
         }
 
         //====================================================================================================
@@ -972,8 +973,9 @@ namespace SReader.Tools
                 return;
             }
             
-            // The file is parsed again here so edits to the file since Open are picked up.
-            processImageFile();
+            // The file is parsed again here so edits to the file since Open are picked up; a bad
+            // line stops the update.
+            if (!processImageFile()) return;
 
             buttonFileNew.Enabled = false;
             buttonFileOpen.Enabled = false;
@@ -1151,7 +1153,7 @@ namespace SReader.Tools
         }
 
         //====================================================================================================
-        void parseHexFile(string filename)
+        bool parseHexFile(string filename)
         {
             int len = 0;
 
@@ -1177,8 +1179,10 @@ namespace SReader.Tools
                 catch (Exception e)
                 {
                     MessageBox.Show("HEX file error in Line " + len.ToString() + " : " + e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    return false;
                 }
             }
+            return true;
         }
         //====================================================================================================
 

@@ -105,7 +105,7 @@ namespace SReader.Tests
         }
 
         [Fact]
-        public async Task Update_refuses_without_a_file_and_with_an_image_for_another_bootloader()
+        public async Task Update_refuses_without_a_file_with_an_image_for_another_bootloader_and_with_a_bad_line()
         {
             using (Reader reader = new Reader("S2"))
             using (Window window = new Window())
@@ -119,6 +119,19 @@ namespace SReader.Tests
                 Assert.Equal("Image is not matched with reader bootloader", Window.CloseMessage("Error"));
                 window.WaitForWorker();
 
+                // an S2 image whose line 1801, past the marker, is bad
+                List<string> lines = Hex.DataRecords(0, Hex.Image(0x7100, 0x7000, 0x01A55AA5));
+                lines[1800] = lines[1800].Substring(0, lines[1800].Length - 2) + "00";
+                Task open = Task.Run(() => window.Open(Hex.Write(lines)));
+                Window.CloseMessage("Error");
+                await open;
+                click = Task.Run(() => window.Click("buttonUpdate"));
+                Assert.Equal("HEX file error in Line 1801 : Image CRC Error", Window.CloseMessage("Error"));
+                await click;
+                window.WaitForWorker();
+
+                // nothing erased or written: only the version was asked
+                Assert.Equal(new[] { "command 182 []" }, reader.Lines.Where(l => l.StartsWith("command") && !l.StartsWith("command 3 ")));
                 Assert.Empty(DataLines(reader));
             }
         }
