@@ -745,9 +745,11 @@ namespace SReader.Tools
                     progressBarUpdate.Value = 0;
                 }));
 
-                // This message is shown even when the transfer failed, as long as the earlier
-                // checks passed.
-                MessageBox.Show("Update complete... " + "Please reset your hardware", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                // Shown only when the whole image was sent; a failed transfer has shown its error.
+                if (retStatus && len != 0)
+                {
+                    MessageBox.Show("Update complete... " + "Please reset your hardware", "Information", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                }
 
                 this.Invoke(new System.Windows.Forms.MethodInvoker(delegate()
                 {

@@ -188,10 +188,17 @@ namespace SReader.Tests
             get { lock (m_lines) return m_lines.ToArray(); }
         }
 
+        // The reader goes away, as when it is unplugged
+        public void Stop()
+        {
+            m_process.Kill();
+            m_process.WaitForExit();
+        }
+
         public void Dispose()
         {
             Sio.Instance.Close();
-            m_process.Kill();
+            if (!m_process.HasExited) m_process.Kill();
             File.Delete(m_port);
         }
     }

@@ -135,5 +135,22 @@ namespace SReader.Tests
                 Assert.Empty(DataLines(reader));
             }
         }
+
+        [Fact]
+        public void Update_that_loses_the_reader_midway_shows_the_error_and_no_completion()
+        {
+            using (Reader reader = new Reader("S2"))
+            using (Window window = new Window())
+            {
+                window.Open(Hex.Write(0, Hex.Image(0xFFF0, 0x7000, 0x01A55AA5)));
+                window.Click("buttonUpdate");
+                Window.WaitFor(() => DataLines(reader).Length >= 16, "the first packets");
+                reader.Stop();
+
+                Window.CloseMessage("Error");
+                window.WaitForWorker();
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), f => f.Text == "Information");
+            }
+        }
     }
 }
