@@ -72,7 +72,7 @@ namespace SReader.Tools
         Thread monThread = null;
         Thread newThread = null;
 
-        byte[] m_imageData = new byte[131070];
+        byte[] m_imageData = new byte[131072];
         uint m_imageBootloaderVersion = 0;
 
         uint m_imageDisplayedAddressMin = 0;
@@ -227,7 +227,7 @@ namespace SReader.Tools
                         if ((i % 16) == 0) sb.Append(string.Format("{0:X08}   ", dump_add + i));
 
                         // No bounds check: dump_add + i must stay below m_imageData.Length
-                        // (131070), or an IndexOutOfRangeException ends the dump through the
+                        // (131072), or an IndexOutOfRangeException ends the dump through the
                         // catch.
                         m_imageData[dump_add + i] = m_bytesDump[i];
                         
@@ -429,7 +429,7 @@ namespace SReader.Tools
                 low_add = (uint)((aBytes[1] << 8) + aBytes[2] + m_imageAddressBase);
                 for (int i = 0; i < data_length; i++)
                 {
-                    // Data goes straight into m_imageData; an address at or beyond its 131070
+                    // Data goes straight into m_imageData; an address at or beyond its 131072
                     // bytes throws, and parseHexFile reports that as a file error.
                     m_imageData[low_add + i] = aBytes[4 + i];
                 }
@@ -926,7 +926,7 @@ namespace SReader.Tools
                 && m_imageAddressMin > 0x0F
                 )
             {
-                m_imageAddressMin -= (m_imageAddressMin & 0xFF);
+                m_imageAddressMin -= (m_imageAddressMin & 0x0F);
             }
             // An unaligned end is rounded up to 16, e.g. 0x1235 + 0x0F = 0x1244, masked to 0x1240.
             if ((m_imageAddressMax & 0x0F) != 0)
@@ -966,6 +966,7 @@ namespace SReader.Tools
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
             }
             
             
@@ -1617,6 +1618,7 @@ namespace SReader.Tools
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
             }
 
             buttonUpdate.Enabled = false;
